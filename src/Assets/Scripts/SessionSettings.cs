@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+[CreateAssetMenu]
+[System.Serializable]
+public class SessionSettings
+{
+    [Header("Session Settings")]
+    public List<Question> questions = new List<Question>();
+    public int responsesPerRound = 3;
+    public bool asnychronous = false;
+    public FollowUpQuestionType followUpQuestion;
+    public string followUpText;
+    public AggregationMechanism aggregationMechanism;
+
+    [Header("Aggregation Settings")]
+    public int hyperswarmSize = 3;
+    public int bootstrappingSamples = 5;
+    public float clipping = 0.1f;
+    public bool feedback = true;
+    public bool convictionV2 = true;
+    public bool challenge = true;
+    public bool outlierClipping = true;
+    public bool requireUsername = true;
+
+    [Header("Information Capture Settings")]
+
+    public bool captureIP = true;
+
+
+}
