@@ -8,6 +8,12 @@ public class Player : NetworkBehaviour
     public FlipChartController flipChart;
     [SyncVar] public User user;
 
+    public User Networkuser
+    {
+        get { return user; }
+        set { user = value; }
+    }
+
     Messager messager;
 
     public bool inactive = false; 

@@ -21,6 +21,11 @@ public class CounterController : MonoBehaviour
     string type;
     bool visible = false;
 
+    public void Init(int numFlips)
+    {
+        Init(numFlips, useFlipsNotMoves);
+    }
+
     public void Init(int numFlips, bool useFlips)
     {
         this.useFlipsNotMoves = useFlips;

@@ -1,0 +1,6 @@
+public enum AggregationMechanism
+{
+    probabilistic,
+    hyperswarm,
+    bootstrapping
+}

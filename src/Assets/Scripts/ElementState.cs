@@ -1,0 +1,5 @@
+public enum ElementState
+{
+    noError,
+    error
+}

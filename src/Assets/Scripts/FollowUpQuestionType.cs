@@ -1,0 +1,7 @@
+public enum FollowUpQuestionType
+{
+    none,
+    top,
+    topBot,
+    scaledRanking
+}

@@ -1,0 +1,5 @@
+public enum GroupCursorMode
+{
+    cursor,
+    gantry
+}

@@ -1,0 +1,7 @@
+public enum NetworkContext
+{
+    Development,
+    Prod,
+    Prod2,
+    Demo
+}
