@@ -37,6 +37,7 @@ public class DatabaseAccessor : NetworkBehaviour
 
         XRoomServiceHostKey = "YOUR_HOST_KEY";
         API_URL = "https://api.service.example/api/v1_r1";
+        API_URL = System.Environment.GetEnvironmentVariable("apiURL") ?? API_URL;
 
         Debug.Log("Starting Database");
         env = NetworkSettings.instance.env;
