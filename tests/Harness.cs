@@ -60,10 +60,18 @@ public sealed class Harness : IDisposable
         return Task.Run(() => new HttpClient().GetStringAsync(ApiUrl + "/" + path)).Result;
     }
 
+    // The results record's parts as JSON, or null while it holds none.
     public Dictionary<string, string> Results(int id)
     {
-        return JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(Path.Combine(Data, "results", id + ".json")))
-            .ToDictionary(p => p.Key, p => JsonConvert.SerializeObject(p.Value));
+        try
+        {
+            return JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(Path.Combine(Data, "results", id + ".json")))
+                .ToDictionary(p => p.Key, p => JsonConvert.SerializeObject(p.Value));
+        }
+        catch (Exception)
+        {
+            return null;
+        }
     }
 
     public static void Frames(int count)

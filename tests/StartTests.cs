@@ -108,7 +108,7 @@ public class StartTests
         flipChart.SubmitRanking();
         Assert.True(flipChart.followUpScreen.gameObject.activeSelf);
         flipChart.SubmitConfidencePage();
-        Harness.RunUntil(() => File.ReadAllText(Path.Combine(run.Data, "results", "1.json")).Contains("[0.5]"), "the saved results", 60);
+        Harness.RunUntil(() => run.Results(1)?["ConfidenceResponses"].Contains("[0.5]") == true, "the saved results", 60);
 
         Dictionary<string, string> results = run.Results(1);
         Assert.Equal(2, JsonConvert.DeserializeObject<List<QuestionResponse>>(results["QuestionResponses"]).Count);

@@ -25,14 +25,18 @@ public static class ResultsService
 
         app.MapGet("/api/v1_r1/mindmixer_settings/{id}/", (string id) =>
         {
-            string file = Record(settings, id);
-            return File.Exists(file) ? Results.Json(new { setting = File.ReadAllText(file) }) : Results.NotFound();
+            lock (recordsLock)
+            {
+                string file = Record(settings, id);
+                return File.Exists(file) ? Results.Json(new { setting = File.ReadAllText(file) }) : Results.NotFound();
+            }
         });
 
         app.MapPut("/api/v1_r1/mindmixer_settings/{id}/", async (string id, HttpRequest request) =>
         {
             string setting = await FormField(request, "setting");
-            File.WriteAllText(Record(settings, id), setting);
+            lock (recordsLock)
+                File.WriteAllText(Record(settings, id), setting);
             return Results.Json(new { id, setting });
         });
 
@@ -48,10 +52,14 @@ public static class ResultsService
 
         app.MapPut("/api/v1_r1/mindmixer_results/{id}/", async (string id, HttpRequest request) =>
         {
-            string file = Record(results, id);
-            if (!File.Exists(file))
-                return Results.NotFound();
-            File.WriteAllText(file, await FormField(request, "result"));
+            string result = await FormField(request, "result");
+            lock (recordsLock)
+            {
+                string file = Record(results, id);
+                if (!File.Exists(file))
+                    return Results.NotFound();
+                File.WriteAllText(file, result);
+            }
             return Results.Json(new { id });
         });
 
