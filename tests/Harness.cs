@@ -131,12 +131,15 @@ public static class Participant
         Harness.Frames(3);
     }
 
-    public static void BeginFirstPage(FlipChartController flipChart)
+    // Logs in and begins the first page, as Begin, the page animation and Get Started do.
+    public static FlipChartController OnFirstPage()
     {
+        FlipChartController flipChart = Login();
         flipChart.LoadQuestion(0);
         ShowPage(flipChart);
         flipChart.GetStartedOnNewRound();
         Harness.Frames(3);
+        return flipChart;
     }
 
     public static List<string> Order(ListController list)

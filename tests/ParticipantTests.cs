@@ -32,8 +32,7 @@ public class ParticipantTests
     public void RankAPage_ADragUsesAMove_AndTheSubmissionReachesTheServer()
     {
         using Harness run = new Harness(Harness.Session());
-        FlipChartController flipChart = Participant.Login();
-        Participant.BeginFirstPage(flipChart);
+        FlipChartController flipChart = Participant.OnFirstPage();
         ListController list = flipChart.listController;
         List<string> shown = Participant.Order(list);
         Assert.Equal(Harness.GameState.pageSettings[0].objects.OrderBy(s => s), shown.OrderBy(s => s));
@@ -59,8 +58,7 @@ public class ParticipantTests
     public void MoveLimit_AMovePastTheCounterIsUndone_AndUndoRestoresTheOrder()
     {
         using Harness run = new Harness(Harness.Session());
-        FlipChartController flipChart = Participant.Login();
-        Participant.BeginFirstPage(flipChart);
+        FlipChartController flipChart = Participant.OnFirstPage();
         ListController list = flipChart.listController;
         List<string> start = Participant.Order(list);
         flipChart.arrowCounter.Init(1);
@@ -84,8 +82,7 @@ public class ParticipantTests
     public void Timer_RunningOutSubmitsTheRankingByItself()
     {
         using Harness run = new Harness(Harness.Session());
-        FlipChartController flipChart = Participant.Login();
-        Participant.BeginFirstPage(flipChart);
+        FlipChartController flipChart = Participant.OnFirstPage();
 
         Harness.Frames(60 * Harness.GameState.maxTime - 10);
         Assert.Equal(0, Harness.GameState.responsesReceivedToPage[0]);
@@ -100,8 +97,7 @@ public class ParticipantTests
     public void FollowUp_ShowsItsQuestion_AndItsAnswersReachTheServer(FollowUpQuestionType type)
     {
         using Harness run = new Harness(Harness.Session(type));
-        FlipChartController flipChart = Participant.Login();
-        Participant.BeginFirstPage(flipChart);
+        FlipChartController flipChart = Participant.OnFirstPage();
         List<string> ranking = Participant.Order(flipChart.listController);
         flipChart.SubmitRanking();
         Harness.Frames(3);
@@ -140,9 +136,8 @@ public class ParticipantTests
     public void Rounds_TheSwarmRankingArrivesOnceEnoughHaveResponded_AndTheGantryShowsIt()
     {
         using Harness run = new Harness(Harness.Session(responsesPerRound: 2));
-        FlipChartController flipChart = Participant.Login();
+        FlipChartController flipChart = Participant.OnFirstPage();
         NetworkConnectionToClient other = Participant.Other(5);
-        Participant.BeginFirstPage(flipChart);
         ListController list = flipChart.listController;
         List<string> mine = Participant.Order(list);
         flipChart.SubmitRanking();
@@ -194,8 +189,7 @@ public class ParticipantTests
         SessionSettings session = new SessionSettings();
         session.questions.Add(Harness.Question("Rank these", 1, "", "A", "B", "C"));
         using Harness run = new Harness(session);
-        FlipChartController flipChart = Participant.Login();
-        Participant.BeginFirstPage(flipChart);
+        FlipChartController flipChart = Participant.OnFirstPage();
 
         flipChart.SubmitRanking();
 

@@ -99,8 +99,7 @@ public class StartTests
     public void Results_TheServerSavesResponsesConfidenceAndItsAggregationLog()
     {
         using Harness run = new Harness(Harness.Session(FollowUpQuestionType.top));
-        FlipChartController flipChart = Participant.Login();
-        Participant.BeginFirstPage(flipChart);
+        FlipChartController flipChart = Participant.OnFirstPage();
         flipChart.SubmitRanking();
         Harness.RunUntil(() => !flipChart.waitScreen.gameObject.activeSelf, "the second round");
         Participant.ShowPage(flipChart);

@@ -50,7 +50,6 @@ namespace Mirror
         public uint netId { get; internal set; }
         public bool isServer { get; internal set; }
         public bool isLocalPlayer { get; internal set; }
-        public NetworkConnectionToClient connectionToClient { get; internal set; }
     }
 
     public class NetworkBehaviour : MonoBehaviour
@@ -113,7 +112,6 @@ namespace Mirror
         public static bool AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player)
         {
             NetworkIdentity identity = player.GetComponent<NetworkIdentity>();
-            identity.connectionToClient = conn;
             identity.isLocalPlayer = conn == NetworkClient.connection;
             conn.owned.Add(identity);
             Spawn(player);

@@ -174,11 +174,9 @@ namespace UnityEngine
     public class AudioSource : MonoBehaviour
     {
         public bool mute;
-        public int oneShotsPlayed;
 
         public void PlayOneShot(AudioClip clip)
         {
-            oneShotsPlayed++;
         }
     }
 
