@@ -66,11 +66,11 @@ public static class Scenes
         return g;
     }
 
-    static GameObject Make(Transform parent, string name, float x = 0, float y = 0, float width = 0, float height = 0)
+    static GameObject Make(Transform parent, string name, float x = 0, float width = 0, float height = 0)
     {
         GameObject g = new GameObject(name);
         g.transform.SetParent(parent, false);
-        g.transform.localPosition = new Vector3(x, y, 0);
+        g.transform.localPosition = new Vector3(x, 0, 0);
         ((RectTransform)g.transform).rect = new Rect(-width / 2, -height / 2, width, height);
         return g;
     }
@@ -116,7 +116,7 @@ public static class Scenes
         GameObject tile = Prefab("List Element");
         tile.tag = "Tile";
         ((RectTransform)tile.transform).rect = new Rect(-200, -TileHeight / 2, 400, TileHeight);
-        Make(tile.transform, "Background", 0, 0, 400, TileHeight).AddComponent<Image>();
+        Make(tile.transform, "Background", 0, 400, TileHeight).AddComponent<Image>();
         ListElement element = tile.AddComponent<ListElement>();
         tile.AddComponent<ReorderableListElement>();
         element.flipAnimations = tile.AddComponent<Animation>();
@@ -244,7 +244,7 @@ public static class Scenes
         flipChart.arrowCounter = counter;
 
         GroupCursorController cursor = Child<GroupCursorController>(s, "Group Cursor");
-        Make(cursor.transform, "Cursor", 0, 0, 10, 10).AddComponent<Image>();
+        Make(cursor.transform, "Cursor", 0, 10, 10).AddComponent<Image>();
         cursor.graphicRaycaster = raycaster;
         // Rest and tiles share a band of y (the list sits at y -500 once LoadStart has moved it), so that
         // each trajectory step ends exactly on its goal.
@@ -266,7 +266,7 @@ public static class Scenes
         ProgressBarController progress = Child<ProgressBarController>(s, "Progress Bar");
         progress.completedProgress = (RectTransform)Make(progress.transform, "Completed").transform;
         progress.completedProgress.gameObject.AddComponent<Image>();
-        progress.progressLine = (RectTransform)Make(progress.transform, "Line", 0, 0, 600, 4).transform;
+        progress.progressLine = (RectTransform)Make(progress.transform, "Line", 0, 600, 4).transform;
         progress.finalProgressPoint = Child<Image>(progress.transform, "Final Point");
         progress.completeColor = new Color(0.2f, 0.6f, 1);
         flipChart.progressBar = progress;
@@ -285,7 +285,7 @@ public static class Scenes
         followUp.topSlider.value = followUp.bottomSlider.value = 0.5f;
         followUp.scaledRanking = Child<ScaledRankingController>(followUp.transform, "Scaled Ranking");
         Transform scaled = followUp.scaledRanking.transform;
-        followUp.scaledRanking.slideArea = (RectTransform)Make(scaled, "Slide Area", -300, 0, 10, 0).transform;
+        followUp.scaledRanking.slideArea = (RectTransform)Make(scaled, "Slide Area", -300).transform;
         followUp.scaledRanking.slideArea.rect = new Rect(-5, -300, 10, 300);
         followUp.scaledRanking.sliderParent = Make(scaled, "Sliders").transform;
         followUp.scaledRanking.minRankingDifference = 0.05f;
