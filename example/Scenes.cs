@@ -183,7 +183,7 @@ public static class Scenes
 
     static FlipChartController QuestionScreen(Transform canvas)
     {
-        Root("Audio Source").AddComponent<AudioSource>();
+        AudioSource audioSource = Root("Audio Source").AddComponent<AudioSource>();
         Root("Main Camera").AddComponent<Camera>();
 
         GameObject screen = Make(canvas, "QuestionScreen");
@@ -301,7 +301,7 @@ public static class Scenes
         MuteButton mute = Child<MuteButton>(s, "Mute Button");
         mute.unmutedIcon = Child<Image>(mute.transform, "Unmuted Icon");
         mute.mutedIcon = Child<Image>(mute.transform, "Muted Icon");
-        mute.audioSource = roots.Find(r => r.name == "Audio Source").GetComponent<AudioSource>();
+        mute.audioSource = audioSource;
 
         flipChart.flipSound = new AudioClip();
         flipChart.exampleQuestion = new QuestionSettings

@@ -11,11 +11,6 @@ public class ServerRulesTests
 {
     static readonly List<string> Abc = new List<string> { "A", "B", "C" };
 
-    static Question MakeQuestion(int rounds, string url, params string[] items)
-    {
-        return new Question { settings = new QuestionSettings { text = "Q", rounds = rounds, iFrameURL = url, objects = items.ToList() } };
-    }
-
     static GameStateInterface MakeGameState(SessionSettings settings)
     {
         Scene.Reset();
@@ -31,8 +26,8 @@ public class ServerRulesTests
     static GameStateInterface TwoQuestions(int responsesPerRound = 1)
     {
         SessionSettings settings = new SessionSettings { responsesPerRound = responsesPerRound };
-        settings.questions.Add(MakeQuestion(2, "", "A", "B", "C"));
-        settings.questions.Add(MakeQuestion(1, "https://media.example/video", "W", "X", "Y", "Z"));
+        settings.questions.Add(Harness.Question("Q", 2, "", "A", "B", "C"));
+        settings.questions.Add(Harness.Question("Q", 1, "https://media.example/video", "W", "X", "Y", "Z"));
         return MakeGameState(settings);
     }
 
@@ -110,7 +105,7 @@ public class ServerRulesTests
     public void ClipCounts_DropsWeightsUnderTheClippingShare_AndClipOutliersMovesTailMassInward()
     {
         SessionSettings settings = new SessionSettings();
-        settings.questions.Add(MakeQuestion(1, "", "A", "B"));
+        settings.questions.Add(Harness.Question("Q", 1, "", "A", "B"));
         GameStateInterface gameState = MakeGameState(settings);
 
         float[] clipped = gameState.ClipCounts(new[] { 0.05f, 1f, 2f, 0.95f }, 2);
@@ -127,7 +122,7 @@ public class ServerRulesTests
     public void ProbabilisticRanking_IsAPermutationOfThePagesItems(bool challenge, bool feedback)
     {
         SessionSettings settings = new SessionSettings { challenge = challenge, feedback = feedback };
-        settings.questions.Add(MakeQuestion(2, "", "A", "B", "C", "D"));
+        settings.questions.Add(Harness.Question("Q", 2, "", "A", "B", "C", "D"));
         GameStateInterface gameState = MakeGameState(settings);
         User user = new User();
         gameState.AddResponse(Response(0, user, new List<string> { "D", "C", "B", "A" }), null);
@@ -142,7 +137,7 @@ public class ServerRulesTests
     public void PageRanking_OfAnUnsupportedAggregationMechanismIsNull()
     {
         SessionSettings settings = new SessionSettings { aggregationMechanism = AggregationMechanism.hyperswarm };
-        settings.questions.Add(MakeQuestion(2, "", "A", "B", "C"));
+        settings.questions.Add(Harness.Question("Q", 2, "", "A", "B", "C"));
         GameStateInterface gameState = MakeGameState(settings);
         gameState.AddResponse(Response(0, new User(), Abc), null);
 

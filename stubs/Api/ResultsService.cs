@@ -20,8 +20,9 @@ public static class ResultsService
     {
         WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
         WebApplication app = builder.Build();
-        string settings = Directory.CreateDirectory(Path.Combine(builder.Configuration["data"] ?? "data", "settings")).FullName;
-        string results = Directory.CreateDirectory(Path.Combine(builder.Configuration["data"] ?? "data", "results")).FullName;
+        string data = builder.Configuration["data"] ?? "data";
+        string settings = Directory.CreateDirectory(Path.Combine(data, "settings")).FullName;
+        string results = Directory.CreateDirectory(Path.Combine(data, "results")).FullName;
 
         app.MapGet("/api/v1_r1/mindmixer_settings/{id}/", (string id) =>
         {

@@ -160,7 +160,7 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            return Scene.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy && !g.destroyed);
+            return Scene.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
     }
 
