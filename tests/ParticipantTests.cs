@@ -40,6 +40,13 @@ public class ParticipantTests
         Assert.True(flipChart.confirmationPrompt.gameObject.activeSelf);
         flipChart.HideConfirmPrompt();
 
+        // While dragged, a tile is out of its list and shows the selected colour.
+        ListElement lifted = Participant.Tile(list, 4).GetComponent<ListElement>();
+        lifted.transform.SetParent(flipChart.transform);
+        Harness.Frames(1);
+        Assert.Equal(lifted.selectedColor, lifted.foregroundOverlay.color);
+        lifted.transform.SetParent(list.transform);
+
         Participant.Drag(Participant.Tile(list, 4), Participant.Tile(list, 0).transform.position);
 
         List<string> moved = new List<string> { shown[4], shown[0], shown[1], shown[2], shown[3] };
@@ -76,6 +83,21 @@ public class ParticipantTests
 
         Assert.Equal(start, Participant.Order(list));
         Assert.False(list.undoButton.interactable);
+
+        // A drop raised in the frame the tile lands counts in the next frame.
+        Participant.Tile(list, 4).transform.SetSiblingIndex(0);
+        list.LogMoveNextFrame(Participant.Tile(list, 0).GetComponent<ListElement>());
+        Harness.Frames(1);
+        Assert.Equal(Participant.Order(list), list.moveHistory.GetCurrentMove());
+
+        // Counting flips, a drop past the limit is moved back until it is within it, and that order is kept.
+        list.Init(start, false, true);
+        Harness.Frames(1);
+        Participant.Drag(Participant.Tile(list, 0), Participant.Tile(list, 3).transform.position);
+        List<string> oneFlip = new List<string> { start[1], start[0], start[2], start[3], start[4] };
+        Assert.Equal(oneFlip, Participant.Order(list));
+        Assert.Equal(oneFlip, list.moveHistory.GetCurrentMove());
+        Assert.Equal("0 Moves Remaining", flipChart.arrowCounter.flipsRemainingText.text);
     }
 
     [Fact]
@@ -138,6 +160,7 @@ public class ParticipantTests
         using Harness run = new Harness(Harness.Session(responsesPerRound: 2));
         FlipChartController flipChart = Participant.OnFirstPage();
         NetworkConnectionToClient other = Participant.Other(5);
+        NetworkServer.connections[6] = new NetworkConnectionToClient(6, "still joining");
         ListController list = flipChart.listController;
         List<string> mine = Participant.Order(list);
         flipChart.SubmitRanking();
@@ -176,6 +199,8 @@ public class ParticipantTests
         Participant.ShowPage(flipChart);
 
         Assert.Equal("https://media.example/clip", flipChart.iFrameController.GetComponentInChildren<CanvasWebViewPrefab>().WebView.Url);
+        flipChart.iFrameController.MaybeSetIFrameSettings(new IFrameSettings("https://media.example/next", true));
+        Assert.Equal("https://media.example/next", flipChart.iFrameController.GetComponentInChildren<CanvasWebViewPrefab>().WebView.Url);
         flipChart.SubmitRanking();
         Participant.ShowPage(flipChart);
 

@@ -113,6 +113,16 @@ public class ServerRulesTests
 
         float[] outliers = gameState.ClipOutliers(new[] { 0.02f, 0.48f, 0.48f, 0.02f }, 0, 2);
         Assert.Equal(new[] { 0f, 0.5f, 0.5f, 0f }, outliers);
+
+        Assert.Equal(new float[4], gameState.ClipCounts(new float[4], 2));
+    }
+
+    [Fact]
+    public void WeightedIndex_WhenNoWeightIsPicked_FallsBackToAnItemNotYetChosen()
+    {
+        GameStateInterface gameState = TwoQuestions();
+
+        Assert.Equal(2, gameState.GetRandomWeightedIndex(new[] { 0f, 0f, float.NaN }, new User(), new List<int> { 0, 1 }));
     }
 
     [Theory]
@@ -129,8 +139,10 @@ public class ServerRulesTests
         gameState.AddResponse(Response(0, new User(), new List<string> { "A", "C", "B", "D" }), null);
 
         List<string> ranking = gameState.GetPageRanking(1, user);
+        List<string> withoutAnEarlierResponse = gameState.GetPageRanking(1, new User());
 
         Assert.Equal(new[] { "A", "B", "C", "D" }, ranking.OrderBy(s => s));
+        Assert.Equal(new[] { "A", "B", "C", "D" }, withoutAnEarlierResponse.OrderBy(s => s));
     }
 
     [Fact]
@@ -153,7 +165,7 @@ public class ServerRulesTests
         Move move = Assert.Single(MoveAlgorithm.CalcMoves(goal, start));
 
         Assert.Equal(("A", 3, 0, 3), (move.item, move.moveStartIndex, move.moveEndIndex, move.originalListLocation));
-        Assert.Equal(2.3f, MoveAlgorithm.Distance(goal, start), 4);
+        Assert.Equal(2.05f, MoveAlgorithm.Distance(goal, start), 4);
         Assert.Equal(0f, MoveAlgorithm.Distance(goal, goal));
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.WebUtilities;
 
 public static class ResultsService
 {
@@ -72,10 +71,9 @@ public static class ResultsService
         return Path.Combine(folder, Path.GetFileName(id) + ".json");
     }
 
-    // The body is read as a url-encoded form, whatever its Content-Type says.
+    // The body is read as the form its Content-Type names.
     static async Task<string> FormField(HttpRequest request, string name)
     {
-        string body = await new StreamReader(request.Body).ReadToEndAsync();
-        return QueryHelpers.ParseQuery(body).TryGetValue(name, out var value) ? value.ToString() : "";
+        return (await request.ReadFormAsync())[name].ToString();
     }
 }

@@ -15,6 +15,16 @@ namespace UnityEngine.Networking
     {
     }
 
+    public class UploadHandlerRaw
+    {
+        internal readonly byte[] data;
+
+        public UploadHandlerRaw(byte[] data)
+        {
+            this.data = data;
+        }
+    }
+
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
     }
@@ -30,6 +40,7 @@ namespace UnityEngine.Networking
         byte[] body;
 
         public DownloadHandler downloadHandler;
+        public UploadHandlerRaw uploadHandler;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
@@ -64,7 +75,7 @@ namespace UnityEngine.Networking
                 {
                     HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), url);
                     if (method != "GET")
-                        request.Content = new ByteArrayContent(body ?? new byte[0]);
+                        request.Content = new ByteArrayContent(body ?? uploadHandler?.data ?? new byte[0]);
                     foreach (KeyValuePair<string, string> header in headers)
                     {
                         if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))

@@ -194,7 +194,7 @@ public class DatabaseAccessor : NetworkBehaviour
 
         UnityWebRequest www = UnityWebRequest.Put(url, postData);
         www.SetRequestHeader("X-RoomService-Host-Key", XRoomServiceHostKey);
-        www.SetRequestHeader("Content-Type", "multipart/form-data");
+        www.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
 
         yield return www.SendWebRequest();
 
@@ -219,7 +219,7 @@ public class DatabaseAccessor : NetworkBehaviour
 
 
         Encoding encoding = new UTF8Encoding();
-        encoding.GetBytes(json);
+        uwr.uploadHandler = new UploadHandlerRaw(encoding.GetBytes(json));
         // https://docs.unity3d.com/ScriptReference/Networking.DownloadHandlerBuffer.html
         uwr.downloadHandler = new DownloadHandlerBuffer();
         uwr.SetRequestHeader("Content-Type", "application/json");
@@ -228,7 +228,7 @@ public class DatabaseAccessor : NetworkBehaviour
         // Send the request then wait here until it returns
         yield return uwr.SendWebRequest();
 
-        if (uwr.responseCode > 300)
+        if (uwr.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("Error While Sending: " + uwr.error);
         }

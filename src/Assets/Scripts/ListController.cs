@@ -179,8 +179,8 @@ public class ListController : MonoBehaviour
 
     void Update()
     {
-        MaybeLogMove();
         currentOrder = GetComponentsInChildren<ListElement>().ToList().Select(o => o.name).ToList();
+        MaybeLogMove();
 
         if (framesToNotAnimate > 0)
         {
@@ -295,6 +295,7 @@ public class ListController : MonoBehaviour
         Debug.Log(string.Format("Original location: {0}, Current Location: {1}", originalIndex, currentIndex));
         int newSiblingIndex = currentIndex > originalIndex ? currentIndex - exceededFlipsBy : currentIndex + exceededFlipsBy;
         lastDroppedElement.gameObject.transform.SetSiblingIndex(newSiblingIndex);
+        currentOrder = GetComponentsInChildren<ListElement>().ToList().Select(o => o.name).ToList();
 
         UpdateLabels();
         UpdateFlipCount();

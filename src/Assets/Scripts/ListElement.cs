@@ -222,7 +222,7 @@ public class ListElement : MonoBehaviour
             {
                 foregroundOverlay.color = selectedColor;
             }
-            if (hasBeenMoved)
+            else if (hasBeenMoved)
             {
                 foregroundOverlay.color = movedColor;
             }

@@ -121,7 +121,7 @@ public class ModeratorController : MonoBehaviour
     // Reset button calls this. Prompts player to reset questions completed.
     public void ResetServer()
     {
-        if (gameState == null)
+        if (gameState == null || player == null)
         {
             Debug.Log("Gamestate not present; cannot reset server");
             return;
@@ -145,7 +145,7 @@ public class ModeratorController : MonoBehaviour
 
     public void OpenNextPage()
     {
-        if (gameState == null)
+        if (gameState == null || player == null)
         {
             Debug.Log("Gamestate not present; cannot open next page");
             return;

@@ -10,7 +10,7 @@ public class MoveAlgorithm
     {
         List<string> startList = l2;
         List<string> b = l1;
-        int bestScore;
+        float bestScore;
         int newLoc;
         List<float> scores = new List<float>();
         string bestItemToMove;
@@ -52,7 +52,7 @@ public class MoveAlgorithm
                     if (score <= bestScore)
                     {
                         bestItemToMove = startListCopy[i];
-                        bestScore = (int)Mathf.Round(score);
+                        bestScore = score;
                     }
                 }
             }
@@ -122,6 +122,6 @@ public class MoveAlgorithm
 
     public static float Extremity(int index, int numItems)
     {
-        return Mathf.Abs(index - (numItems - 1) / 2);
+        return Mathf.Abs(index - (numItems - 1) / 2f);
     }
 }

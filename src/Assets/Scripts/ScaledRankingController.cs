@@ -43,7 +43,7 @@ public class ScaledRankingController : MonoBehaviour
         for (int i = 0; i < listElements.Count; i++)
         {
             bool freeze = i == 0 || i == (listElements.Count - 1) || (i % 2 == 0 && (i != listElements.Count - 2));
-            GameObject g = CreateSlider(freeze, listElements[i].gameObject, i / (1.0F * (listElements.Count - 1)));
+            GameObject g = CreateSlider(freeze, listElements[i].gameObject, i / (1.0F * Mathf.Max(1, listElements.Count - 1)));
             sliders.Add(g);
         }
     }

@@ -32,6 +32,7 @@ public class IFrameController : MonoBehaviour
     public CanvasWebViewPrefab viewResource;
     bool ready;
     bool loading;
+    IFrameSettings latestSettings;
 
     void Awake()
     {
@@ -42,6 +43,7 @@ public class IFrameController : MonoBehaviour
     {
         instance = this;
         SetIFrameSettings(new IFrameSettings("start-page.example", false));
+        ready = true;
     }
 
     // Update is called once per frame
@@ -63,6 +65,7 @@ public class IFrameController : MonoBehaviour
     public void SetIFrameSettings(IFrameSettings s)
     {
         Debug.Log(s);
+        latestSettings = s;
         if (!s.open)
         {
             CloseCanvas(s);
@@ -114,8 +117,8 @@ public class IFrameController : MonoBehaviour
 
         await viewPrefab.WaitUntilInitialized();
 
-        LoadUrl(s.url);
-
         loading = false;
+
+        SetIFrameSettings(latestSettings);
     }
 }

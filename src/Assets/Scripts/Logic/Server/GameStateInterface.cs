@@ -466,7 +466,7 @@ public class GameStateInterface : NetworkBehaviour {
                 players = new List<Player>();
 
                 foreach (NetworkConnection networkConnection in NetworkServer.connections.Values) {
-                    if (networkConnection != null) {
+                    if (networkConnection != null && networkConnection.owned.Count > 0) {
                         players.Add(networkConnection.owned
                             .First().GetComponent<Player>());
                     }
@@ -724,7 +724,8 @@ public class GameStateInterface : NetworkBehaviour {
 
         Debug.LogWarning("Item not chosen!");
         LogWeightSelectionError(weights, user, itemIDsChosen);
-        return UnityEngine.Random.Range(0, weights.Length - 1);
+        List<int> itemIDsRemaining = Enumerable.Range(0, weights.Length).Except(itemIDsChosen).ToList();
+        return itemIDsRemaining[UnityEngine.Random.Range(0, itemIDsRemaining.Count)];
     }
 
     public List<int> GetRanksToAggregate(List<int> rankOrder, int currentRankIndex) {
@@ -761,6 +762,10 @@ public class GameStateInterface : NetworkBehaviour {
         for (int i = 0; i < floatArray.Length; i++) {
             floatArray[i] = Mathf.Max(0, floatArray[i]);
             sum += floatArray[i];
+        }
+
+        if (sum == 0) {
+            sum = 1;
         }
 
         for (int i = 0; i < floatArray.Length; i++) {
@@ -900,7 +905,7 @@ public class GameStateInterface : NetworkBehaviour {
 
         Debug.Log("Generate a final set of chosen rankings from this list");
 
-        if (sessionSettings.challenge) {
+        if (sessionSettings.challenge && lastQR != null) {
             float maxMoveDistance = float.NegativeInfinity;
 
             List<string> currentRanking = lastQR.finalList;
