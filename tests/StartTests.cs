@@ -106,6 +106,7 @@ public class StartTests
 
         flipChart.SubmitRanking();
         Assert.True(flipChart.followUpScreen.gameObject.activeSelf);
+        Harness.RunUntil(() => JsonConvert.DeserializeObject<List<QuestionResponse>>(run.Results(1)?["QuestionResponses"] ?? "[]").Count == 2, "the saved second ranking", 60);
         flipChart.SubmitConfidencePage();
         Harness.RunUntil(() => run.Results(1)?["ConfidenceResponses"].Contains("[0.5]") == true, "the saved results", 60);
 

@@ -216,6 +216,7 @@ public class GameStateInterface : NetworkBehaviour {
 
     public void AddConfidence(ConfidenceResponse confidence) {
         confidenceResponses.Add(confidence);
+        saveNextFrame = true;
     }
 
     public int GetCounterIndexFromRank(int page, int rank, int objectID) {
