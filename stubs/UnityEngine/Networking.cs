@@ -37,7 +37,6 @@ namespace UnityEngine.Networking
         readonly string url;
         readonly string method;
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
-        byte[] body;
 
         public DownloadHandler downloadHandler;
         public UploadHandlerRaw uploadHandler;
@@ -53,7 +52,7 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Put(string uri, byte[] bodyData)
         {
-            return new UnityWebRequest(uri, "PUT") { body = bodyData, downloadHandler = new DownloadHandlerBuffer() };
+            return new UnityWebRequest(uri, "PUT") { uploadHandler = new UploadHandlerRaw(bodyData), downloadHandler = new DownloadHandlerBuffer() };
         }
 
         public static byte[] SerializeSimpleForm(Dictionary<string, string> formFields)
@@ -75,7 +74,7 @@ namespace UnityEngine.Networking
                 {
                     HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), url);
                     if (method != "GET")
-                        request.Content = new ByteArrayContent(body ?? uploadHandler?.data ?? new byte[0]);
+                        request.Content = new ByteArrayContent(uploadHandler?.data ?? new byte[0]);
                     foreach (KeyValuePair<string, string> header in headers)
                     {
                         if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))
