@@ -3,7 +3,7 @@ using UnityEngine;
 
 
 
-public class AggregagtionRequestQueue
+public class AggregationRequestQueue
 {
     private List<AggregationRequest> requests = new List<AggregationRequest>();
 

@@ -30,7 +30,7 @@ public class GameStateInterface : NetworkBehaviour {
     public readonly SyncList<int>           responsesReceivedToPage           = new SyncList<int>();
     public readonly SyncList<float[]>       receivedRankCounter = new SyncList<float[]>();
     public readonly SyncList<float[]>       shownRankCounter    = new SyncList<float[]>();
-    private AggregagtionRequestQueue aggregationQueue = new AggregagtionRequestQueue();
+    private AggregationRequestQueue aggregationQueue = new AggregationRequestQueue();
     private List<QuestionResponse>                 questionResponses   = new List<QuestionResponse>();
     private List<ConfidenceResponse> confidenceResponses = new List<ConfidenceResponse>();
     public List<AggregationLogEntry> aggregationLog = new List<AggregationLogEntry>();
