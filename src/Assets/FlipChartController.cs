@@ -550,7 +550,7 @@ public class FlipChartController : MonoBehaviour
         //Flips allowed will be set to 50% of the flips that were needed to make the ranking.
 
         //Sanity check: if animation lowers the number of flips to 0, we will just assign 1 flip.
-        flipsAvailable = Mathf.Max(Mathf.CeilToInt((float)flipsAvailable * 0.5f), 1);
+        flipsAvailable = Mathf.Max(Mathf.CeilToInt(flipsAvailable * 0.5f), 1);
 
         arrowCounter.Init(flipsAvailable);
 

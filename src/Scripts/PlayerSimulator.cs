@@ -119,6 +119,6 @@ public class PlayerSimulator : MonoBehaviour
             startTime = Time.time;
         }
         secondsSoFar = Time.time - startTime;
-        sendRate = ((float)numMessagesSubmitted)/secondsSoFar*60;
+        sendRate = numMessagesSubmitted/secondsSoFar*60;
     }
 }

@@ -116,7 +116,7 @@ public class MoveAlgorithm
         }
         float severity = AvgMoveSeverity(moves, l1.Count);
         float avgDist = AvgMoveDistance(moves);
-        float dist = ((float)num) + (0.5f * severity) + (0.1f * avgDist);
+        float dist = num + (0.5f * severity) + (0.1f * avgDist);
         return dist;
     }
 

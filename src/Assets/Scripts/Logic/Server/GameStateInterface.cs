@@ -752,7 +752,7 @@ public class GameStateInterface : NetworkBehaviour {
         }
 
         for (int i = 0; i < a.Length; i++) {
-            f[i] = (float) a[i] / sum;
+            f[i] = a[i] / sum;
         }
 
         return f;
