@@ -79,11 +79,11 @@ public class PlayerSimulator : MonoBehaviour
     {
         if(gameState.pageRounds[page] >= 0)
         {
-            List<string> confidenceAnswers = flipChart.RandomizeOrder(gameState.pageSettings[page].objects, maxRandomization);
-            List<string> reverseRanking = flipChart.RandomizeOrder(gameState.pageSettings[page].objects, maxRandomization)
+            List<string> initialRanking = flipChart.RandomizeOrder(gameState.pageSettings[page].objects, maxRandomization);
+            List<string> finalRanking = flipChart.RandomizeOrder(gameState.pageSettings[page].objects, maxRandomization)
                 ;
-            List<string> collabRanking = flipChart.RandomizeOrder(gameState.pageSettings[page].objects, maxRandomization);
-            QuestionResponse response = new QuestionResponse(page, player.user, reverseRanking, confidenceAnswers, collabRanking, new List<string>(), 3);
+            List<string> previousRoundRanking = flipChart.RandomizeOrder(gameState.pageSettings[page].objects, maxRandomization);
+            QuestionResponse response = new QuestionResponse(page, player.user, finalRanking, initialRanking, previousRoundRanking, new List<string>(), 3);
             player.LogRankingMessage(response);
             numMessagesSubmitted++;
         }

@@ -210,7 +210,7 @@ public class DatabaseAccessor : NetworkBehaviour
 
     }
 
-    IEnumerator PushRequest(string url, string json, System.Action<int> d)
+    IEnumerator PushRequest(string url, string json, System.Action<int> callback)
     {
         Debug.Log("Uploading to URL: " + url + ", " + json);
 
@@ -238,7 +238,7 @@ public class DatabaseAccessor : NetworkBehaviour
             try
             {
                 Dictionary<string, string> data = JsonConvert.DeserializeObject<Dictionary<string, string>>(uwr.downloadHandler.text);
-                d(int.Parse(data["id"]));
+                callback(int.Parse(data["id"]));
             }
             catch
             {

@@ -90,10 +90,10 @@ public class ListController : MonoBehaviour
             UpdateLabels();
             if (useFlips)
             {
-                int num = UpdateFlipCount();
+                int flips = UpdateFlipCount();
                 if (!illegalMoveReverts)
                 {
-                    MaybeRevertFlips(num);
+                    MaybeRevertFlips(flips);
                     moveHistory.MaybeAddMove(currentOrder);
                 }
 
@@ -211,9 +211,9 @@ public class ListController : MonoBehaviour
         if (useFlips)
         {
             this.currentOrder = GetCurrentOrder();
-            int num = CalculateCurrentFlips();
-            counter.RedrawFlips(num);
-            return num;
+            int flips = CalculateCurrentFlips();
+            counter.RedrawFlips(flips);
+            return flips;
         }
         else
         {
@@ -223,9 +223,9 @@ public class ListController : MonoBehaviour
 
     public int UpdateMoveCount(bool dragging = false)
     {
-        int num = GetMoveCount() + (dragging ? 1 : 0);
-        counter.RedrawFlips(num);
-        return num;
+        int moves = GetMoveCount() + (dragging ? 1 : 0);
+        counter.RedrawFlips(moves);
+        return moves;
     }
 
     public int GetMoveCount()

@@ -6,17 +6,15 @@ using UnityEngine.UI;
 public class MoveAlgorithm
 {
 
-    public static List<Move> CalcMoves(List<string> l1, List<string> l2)
+    public static List<Move> CalcMoves(List<string> goalList, List<string> startList)
     {
-        List<string> startList = l2;
-        List<string> b = l1;
         float bestScore;
         int newLoc;
         List<float> scores = new List<float>();
         string bestItemToMove;
         int moveNum = 0;
 
-        int listLen = b.Count;
+        int listLen = goalList.Count;
 
         List<string> startListCopy = new List<string>();
         foreach (string s in startList)
@@ -27,17 +25,17 @@ public class MoveAlgorithm
         List<string> aTemp = new List<string>();
         List<Move> moves = new List<Move>();
 
-        while (!Enumerable.SequenceEqual(startListCopy, b))
+        while (!Enumerable.SequenceEqual(startListCopy, goalList))
         {
             //calc the flips in desired orders
-            bestScore = ListController.CalculateFlips(startListCopy,b)+1;
+            bestScore = ListController.CalculateFlips(startListCopy,goalList)+1;
             bestItemToMove = "";
             for (int i = 0; i < listLen; i++)
             {
-                if (startListCopy[i] != b[i]) //it needs moving
+                if (startListCopy[i] != goalList[i]) //it needs moving
                 {
                     //calc the flips if it went in a new loc
-                    newLoc = b.IndexOf(startListCopy[i]);
+                    newLoc = goalList.IndexOf(startListCopy[i]);
                     aTemp.Clear();
                     foreach (string s in startListCopy)
                     {
@@ -45,8 +43,8 @@ public class MoveAlgorithm
                     }
                     aTemp.Remove(startListCopy[i]);
                     aTemp.Insert(newLoc, startListCopy[i]);
-                    float score = ListController.CalculateFlips(aTemp, b);
-                    score -= Mathf.Abs(b.IndexOf(startListCopy[i]) - i)/100f;
+                    float score = ListController.CalculateFlips(aTemp, goalList);
+                    score -= Mathf.Abs(goalList.IndexOf(startListCopy[i]) - i)/100f;
                     score -= Extremity(newLoc, listLen) / 100f;
                     scores.Add(score);
                     if (score <= bestScore)
@@ -57,12 +55,12 @@ public class MoveAlgorithm
                 }
             }
             int indexAfterMove = startListCopy.FindIndex(n => n == bestItemToMove);
-            int indexInGoalPg = b.FindIndex(n => n == bestItemToMove);
+            int indexInGoalPg = goalList.FindIndex(n => n == bestItemToMove);
             int indexInFirstPage = startList.FindIndex(n => n == bestItemToMove);
             moves.Add(new Move(bestItemToMove, indexAfterMove, indexInGoalPg, indexInFirstPage));
 
             startListCopy.Remove(bestItemToMove);
-            startListCopy.Insert(b.IndexOf(bestItemToMove), bestItemToMove); 
+            startListCopy.Insert(goalList.IndexOf(bestItemToMove), bestItemToMove); 
             moveNum++;
         }
         return moves;
@@ -109,14 +107,14 @@ public class MoveAlgorithm
     public static float Distance(List<string> l1, List<string> l2)
     {
         List<Move> moves = CalcMoves(l1, l2);
-        int num = CalcItemsMoved(moves);
-        if (num == 0)
+        int itemsMoved = CalcItemsMoved(moves);
+        if (itemsMoved == 0)
         {
             return 0f;
         }
         float severity = AvgMoveSeverity(moves, l1.Count);
         float avgDist = AvgMoveDistance(moves);
-        float dist = num + (0.5f * severity) + (0.1f * avgDist);
+        float dist = itemsMoved + (0.5f * severity) + (0.1f * avgDist);
         return dist;
     }
 

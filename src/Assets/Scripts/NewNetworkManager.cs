@@ -205,12 +205,12 @@ public class NewNetworkManager : NetworkManager{
 
     void OnServerGetConfidence(NetworkConnection conn, Messager.ConfidenceMessage msg){
         Debug.Log($"Server Received Score from: {conn}\nMessage: {msg.confidence}, {DebugLogUtils.ListToItemizedString(msg.confidence)}");
-        ConfidenceResponse qR = new ConfidenceResponse(msg.round, msg.user, msg.confidence);
-        AddNewConfidenceMeasurement(qR);
+        ConfidenceResponse confidenceResponse = new ConfidenceResponse(msg.round, msg.user, msg.confidence);
+        AddNewConfidenceMeasurement(confidenceResponse);
     }
 
-    void AddNewConfidenceMeasurement(ConfidenceResponse qR){
-        Debug.Log($"AddResponse: server received confidence respose from user {qR.user}");
-        gameState.AddConfidence(qR);
+    void AddNewConfidenceMeasurement(ConfidenceResponse confidenceResponse){
+        Debug.Log($"AddResponse: server received confidence respose from user {confidenceResponse.user}");
+        gameState.AddConfidence(confidenceResponse);
     }
 }

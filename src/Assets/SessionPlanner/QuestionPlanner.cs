@@ -54,8 +54,8 @@ public class QuestionPlanner : MonoBehaviour
         Debug.Log("Adding Question");
 
         GameObject g = Instantiate(Resources.Load("Question Editor"), questionContainer) as GameObject;
-        QuestionEditorController qQ = g.GetComponent<QuestionEditorController>();
-        qQ.Init(qS);
+        QuestionEditorController questionEditor = g.GetComponent<QuestionEditorController>();
+        questionEditor.Init(qS);
         updateNextFrame = 3;
     }
 
@@ -109,18 +109,18 @@ public class QuestionPlanner : MonoBehaviour
 
     public List<Question> GetQuestions()
     {
-        List<Question> qQs = new List<Question>();
+        List<Question> questions = new List<Question>();
         Question q;
         int i = 0;
-        foreach (QuestionEditorController qC in questionContainer.GetComponentsInChildren<QuestionEditorController>())
+        foreach (QuestionEditorController questionEditor in questionContainer.GetComponentsInChildren<QuestionEditorController>())
         {
             q = new Question();
-            q.settings = qC.GetQuestionSettings();
-            qQs.Add(q);
+            q.settings = questionEditor.GetQuestionSettings();
+            questions.Add(q);
             i += 1;
         }
 
-        return qQs;
+        return questions;
     }
 
     public void Init(GameStateInterface gameState)

@@ -40,11 +40,11 @@ public class InstructionController : MonoBehaviour
         topInstructionText.text = mainText;
     }
 
-    public void SetPolledInstructions2(int NumMovesMade = -1, int flipsAvailable = -1)
+    public void SetPolledInstructions2(int numMovesMade = -1, int flipsAvailable = -1)
     {
-        if (NumMovesMade > 0)
+        if (numMovesMade > 0)
         {
-            this.numFlipsMadeToUserRanking = NumMovesMade;
+            this.numFlipsMadeToUserRanking = numMovesMade;
         }
 
         if (flipsAvailable > 0)

@@ -835,9 +835,9 @@ public class GameStateInterface : NetworkBehaviour {
                 countsRemaining[itemID] +=
                     Mathf.Epsilon; // adding in an epsilon so it will break ties based on remaining submission
 
-                foreach (int ran in ranksToAggregate) {
+                foreach (int rank in ranksToAggregate) {
                     countsRemaining[itemID] += probabilityOfSelection[
-                        GetCounterIndexFromRank(lastPageOfSameQuestion, ran, itemID)];
+                        GetCounterIndexFromRank(lastPageOfSameQuestion, rank, itemID)];
                 }
             }
 
@@ -855,8 +855,8 @@ public class GameStateInterface : NetworkBehaviour {
 
         newRanking = new string[numItems];
         for (int rank = 0; rank < numItems; rank++) {
-            string idx = pageSettings[lastPageOfSameQuestion].objects[itemIndicesChosen[rank]];
-            newRanking[rankOrder[rank]] = idx;
+            string item = pageSettings[lastPageOfSameQuestion].objects[itemIndicesChosen[rank]];
+            newRanking[rankOrder[rank]] = item;
         }
 
         return newRanking;
