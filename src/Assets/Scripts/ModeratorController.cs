@@ -112,7 +112,7 @@ public class ModeratorController : MonoBehaviour
 
         if (gameState.sessionID.Length > 0)
         {
-            numSecondsSinceStart = (int)((System.DateTime.Now.ToFileTimeUtc() - long.Parse(gameState.sessionID)) / 10000000);
+            numSecondsSinceStart = (int)((System.DateTime.Now.ToFileTimeUtc() - long.Parse(gameState.sessionID)) / TimeSpan.TicksPerSecond);
         }
 
         subheader.text = String.Format("Session {0} | Seconds Online: {1} | Users Online: {2}", gameState.sessionID.Substring(Math.Max(0, gameState.sessionID.Length - 4)), numSecondsSinceStart, gameState.numUsers - 1);

@@ -15,7 +15,6 @@ public class DragOrderObject : MonoBehaviour, IPointerEnterHandler, IBeginDragHa
     {
         listController = GetComponentInParent<ListController>();
         container = GetComponentInParent<DragOrderContainer>();
-        float height = GetComponent<RectTransform>().rect.height / 2;
 
     }
 
